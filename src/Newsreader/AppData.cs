@@ -36,6 +36,11 @@ namespace QuameTix.Newsreader
 		private const string					coDefaultCategories = "/categories.xml";
 		private const string					coDefaultCommercials = "/comms.xml";
 		private const string					coUsageDataURL = "/udata.pl";
+		/// <summary>
+		/// Address of the feed repository, from the appSetting RepositoryURL of the program's
+		/// configuration file, else the repository's own address.
+		/// </summary>
+		internal static string					RepositoryURL = System.Configuration.ConfigurationManager.AppSettings["RepositoryURL"] != null ? System.Configuration.ConfigurationManager.AppSettings["RepositoryURL"] : "http://www.feeds.example/repository";
 
 		/// <summary>
 		/// Window defaults and lower bounds; checkAndFixApplicationDimensions resets any stored
@@ -435,7 +440,7 @@ namespace QuameTix.Newsreader
 				v_feed.LastModified	= p_appData.FeedsLastModified;
 			}			
 
-			v_xmldoc			= v_feed.fetchFromURL("http://www.feeds.example/repository" + coDefaultFeeds);
+			v_xmldoc			= v_feed.fetchFromURL(RepositoryURL + coDefaultFeeds);
 
 			// The validators returned by this request are stored even when no document came back.
 			p_appData.FeedsETag		= v_feed.ETag;
@@ -518,7 +523,7 @@ namespace QuameTix.Newsreader
 			v_feed.ETag			= p_appData.Categories.ETag;
 			v_feed.LastModified = p_appData.Categories.LastModified;
 
-			v_xmldoc			= v_feed.fetchFromURL("http://www.feeds.example/repository" + coDefaultCategories);
+			v_xmldoc			= v_feed.fetchFromURL(RepositoryURL + coDefaultCategories);
 
 			p_appData.Categories.ETag			= v_feed.ETag;
 			p_appData.Categories.LastModified	= v_feed.LastModified;
@@ -704,7 +709,7 @@ namespace QuameTix.Newsreader
 			v_feed.ETag			= Commercials.ETag;
 			v_feed.LastModified = Commercials.LastModified;
 
-			v_xmldoc			= v_feed.fetchFromURL("http://www.feeds.example/repository" + coDefaultCommercials);
+			v_xmldoc			= v_feed.fetchFromURL(RepositoryURL + coDefaultCommercials);
 
 			Commercials.ETag			= v_feed.ETag;
 			Commercials.LastModified	= v_feed.LastModified;
@@ -760,7 +765,7 @@ namespace QuameTix.Newsreader
 				// Query carries the installation id, PSC, category and feed counts, a fixed
 				// version and application name, the OS version and the registration flag; values
 				// are concatenated as they are.
-				String v_url = "http://www.feeds.example/repository" + coUsageDataURL 
+				String v_url = RepositoryURL + coUsageDataURL 
 							   + "?" 
 							   + "uid="
 							   + UniqueID 
@@ -1290,6 +1295,7 @@ namespace QuameTix.Newsreader
 	{
 		internal static void debug(string p_message)
 		{
+			System.Diagnostics.Trace.WriteLine(p_message, Form1000Kilder.ApplicationName);
 		}
 	}
 }
