@@ -51,6 +51,7 @@ namespace QuameTix.Newsreader
 				{
 					tpl.AddReplacement("header","<tr>\n<td colspan=6>\n<DIV class=topBorder>\n<table cellspacing=0 cellpadding=0 border=0 width=100%>\n<tr>\n<td height=38 class=notile  background=\"" + ApplicationPath + "grafik/NewsInABoxsytnp.png\">\n<div id=flttgt style=\"font-smooth:always;font-weight: bold;font-family:verdana;font-size:24px;color:white;position:relative;width:700;height:30;top:3;left:200;text-align:center;filter:blendTrans(duration=7)\"></div>\n</td>\n</tr>\n</table>\n</div>\n</td>\n</tr>");
 				}
+				tpl.AddReplacement("nyestefeeds", addNyesteFeeds(p_appData));
 
 
 				Hashtable categoryFeeds = p_appData.categorizeFeeds();
