@@ -1126,6 +1126,9 @@ namespace QuameTix.Newsreader
 		
 		private void mnuExit_Click(object sender, System.EventArgs e)
 		{
+			// Closing first runs frm1000Kilder_Closing, which saves the data; ExitThread alone
+			// does not raise it.
+			this.Close();
 			Application.ExitThread();
 		}
 
