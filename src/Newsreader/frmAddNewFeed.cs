@@ -148,7 +148,8 @@ namespace QuameTix.Newsreader
 			}
 			RssFeed tmpFeed = new RssFeed();
 			tmpFeed.parseInjectedFeedURL(feedURL);
-			if (tmpFeed.URL == null || tmpFeed.URL.Length == 0)
+			// An empty box is refused like an address that parses to nothing.
+			if (txtFeedURL.Text.Trim().Length == 0 || tmpFeed.URL == null || tmpFeed.URL.Length == 0)
 			{
 				MessageBox.Show(this, frm1000Kilder.AppResources.getString("frmAddNewFeed_IllegalFeedURL"), ApplicationName, MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
 				txtFeedURL.Focus();

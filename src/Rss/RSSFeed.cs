@@ -2112,6 +2112,13 @@ namespace QuameTix.Rss
 
             for(int v_i = 0; v_i < v_datapart.Length; v_i++)
             {
+                // A new tag starts a new set, so an href of an earlier tag is not taken.
+                if(v_datapart[v_i].StartsWith("<"))
+                {
+                    v_rel = "";
+                    v_href = "";
+                    v_type = "";
+                }//if
                 if(v_datapart[v_i].StartsWith("rel="))
                 {
                     try
