@@ -1245,6 +1245,11 @@ namespace QuameTix.Newsreader
 
 			if (this.List.Count > 0)
 			{
+				// A list replaced by a shorter one starts the rotation again.
+				if (prCommercialPosition >= this.List.Count)
+				{
+					prCommercialPosition	= 0;
+				}
 				v_retval					= (Commercial) List[prCommercialPosition];
 				prCommercialPosition++;
 				if (prCommercialPosition >= this.List.Count)

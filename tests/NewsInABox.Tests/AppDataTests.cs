@@ -114,6 +114,9 @@ namespace QuameTix.Newsreader.Tests
 			string second = data.Commercials.getCurrentCommercial().Data;
 			Assert.NotEqual(first, second);
 			Assert.Equal(first, data.Commercials.getCurrentCommercial().Data);
+			data.Commercials.Clear();
+			data.Commercials.Add("only");
+			Assert.Equal("only", data.Commercials.getCurrentCommercial().Data);
 		}
 
 		[Fact]
