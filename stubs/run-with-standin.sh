@@ -2,7 +2,7 @@
 # Starts the stand-in feed server (stubs/FeedServer) on 127.0.0.1 with the sample folder, and the
 # reader pointed at it: a copy of the built program whose configuration file sets RepositoryURL and
 # OverskriftDKFeed to the stand-in. Run the README's build command first. Arguments are handed to
-# the reader (a feed URL). The server's output goes to the terminal.
+# the reader (a feed: link). The server's output goes to the terminal.
 set -eu
 here=$(cd "$(dirname "$0")" && pwd)
 port=${PORT:-8642}

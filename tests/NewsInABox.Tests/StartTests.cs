@@ -28,5 +28,16 @@ namespace QuameTix.Newsreader.Tests
 			Assert.Equal(new System.Drawing.Rectangle(50, 60, 700, 500), reader.Bounds);
 			reader.Close();
 		}
+
+		[Fact]
+		public void AFeedLinkGivenOnTheCommandLineIsSubscribed()
+		{
+			string url = TestEnvironment.Serve("commandline.xml", TestEnvironment.Rss("commandline", "Command line story"));
+			frm1000Kilder reader = TestEnvironment.StartReader("feed:" + url, true);
+			reader.Close();
+
+			Assert.Equal(url, ((AppData)TestEnvironment.Field(reader, "prAppData")).PersonalFeeds[0].URL);
+			Assert.Contains("Command line story", TestEnvironment.Page);
+		}
 	}
 }
