@@ -51,14 +51,12 @@ namespace AxSHDocVw
 		public AxWebBrowser()
 		{
 			prAddress = new TextBox();
-			prAddress.Dock = DockStyle.Top;
 			prAddress.KeyDown += new KeyEventHandler(prAddress_KeyDown);
 			prPage = new TextBox();
 			prPage.Multiline = true;
 			prPage.ReadOnly = true;
 			prPage.WordWrap = false;
 			prPage.ScrollBars = ScrollBars.Both;
-			prPage.Dock = DockStyle.Fill;
 			Controls.Add(prPage);
 			Controls.Add(prAddress);
 		}
@@ -73,6 +71,16 @@ namespace AxSHDocVw
 		{
 			get { return base.RightToLeft == System.Windows.Forms.RightToLeft.Yes; }
 			set { base.RightToLeft = value ? System.Windows.Forms.RightToLeft.Yes : System.Windows.Forms.RightToLeft.No; }
+		}
+
+		/// <summary>
+		/// The address box takes the top line and the page the rest.
+		/// </summary>
+		protected override void OnResize(EventArgs e)
+		{
+			base.OnResize(e);
+			prAddress.SetBounds(0, 0, Width, prAddress.PreferredHeight);
+			prPage.SetBounds(0, prAddress.Height, Width, Math.Max(0, Height - prAddress.Height));
 		}
 
 		public void BeginInit()

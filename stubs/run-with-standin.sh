@@ -8,7 +8,8 @@ here=$(cd "$(dirname "$0")" && pwd)
 port=${PORT:-8642}
 base="http://127.0.0.1:$port"
 bin="$here/../src/Newsreader/bin/Debug/net48"
-run=$(mktemp -d)/NewsInABox
+run="$here/FeedServer/bin/NewsInABox"
+rm -rf "$run"
 cp -r "$bin" "$run"
 sed -i -e "s#<!-- <add key=\"RepositoryURL\" value=\"[^\"]*\" /> -->#<add key=\"RepositoryURL\" value=\"$base/repository\" />#" \
        -e "s#<!-- <add key=\"OverskriftDKFeed\" value=\"[^\"]*\" /> -->#<add key=\"OverskriftDKFeed\" value=\"$base/headlines.xml\" />#" \

@@ -41,6 +41,11 @@ namespace QuameTix.Newsreader
 		/// configuration file, else the repository's own address.
 		/// </summary>
 		internal static string					RepositoryURL = System.Configuration.ConfigurationManager.AppSettings["RepositoryURL"] != null ? System.Configuration.ConfigurationManager.AppSettings["RepositoryURL"] : "http://www.feeds.example/repository";
+		/// <summary>
+		/// Address of the headline feed that the main window subscribes to, from the appSetting
+		/// OverskriftDKFeed, else Form1000Kilder.OverskriftDKFeed.
+		/// </summary>
+		internal static string					OverskriftDKFeedURL = System.Configuration.ConfigurationManager.AppSettings["OverskriftDKFeed"] != null ? System.Configuration.ConfigurationManager.AppSettings["OverskriftDKFeed"] : Form1000Kilder.OverskriftDKFeed;
 
 		/// <summary>
 		/// Window defaults and lower bounds; checkAndFixApplicationDimensions resets any stored

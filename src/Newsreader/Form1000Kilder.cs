@@ -19,8 +19,6 @@ namespace QuameTix.Newsreader
         // The version without its "v"; callers put the "v" in front themselves.
         internal static readonly string ApplicationVersionNo = Version.Substring(1);
         internal const string OverskriftDKFeed = "http://www.overskrift.dk/rss/rss_seneste_godkendte_non_weblogs.asp";
-        // The headline feed's address: the appSetting OverskriftDKFeed, else OverskriftDKFeed.
-        internal static string OverskriftDKFeedURL = System.Configuration.ConfigurationManager.AppSettings["OverskriftDKFeed"] != null ? System.Configuration.ConfigurationManager.AppSettings["OverskriftDKFeed"] : OverskriftDKFeed;
 
         internal const string ApplicationURLLong = "http://www.product-home.example/newsinabox";
         internal const string ApplicationURLShort = "http://www.product-home.example";

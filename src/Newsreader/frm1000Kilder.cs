@@ -627,7 +627,7 @@ namespace QuameTix.Newsreader
 			if (prAppData.OverskriftDKFeeds.Count == 0)
 			{
 				RssFeed objFeed = new RssFeed();
-				objFeed.URL = OverskriftDKFeedURL;
+				objFeed.URL = AppData.OverskriftDKFeedURL;
 				prAppData.OverskriftDKFeeds.Add(objFeed);
 			}
 			clsLog.debug("Fetching feeds and Commercials...");

@@ -54,7 +54,7 @@ namespace QuameTix.Newsreader.Tests
 		private static void pointAtServer()
 		{
 			AppData.RepositoryURL = BaseURL + "/repository";
-			Form1000Kilder.OverskriftDKFeedURL = BaseURL + "/headlines.xml";
+			AppData.OverskriftDKFeedURL = BaseURL + "/headlines.xml";
 		}
 
 		/// <summary>
