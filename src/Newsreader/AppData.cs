@@ -40,12 +40,20 @@ namespace QuameTix.Newsreader
 		/// Address of the feed repository, from the appSetting RepositoryURL of the program's
 		/// configuration file, else the repository's own address.
 		/// </summary>
-		internal static string					RepositoryURL = System.Configuration.ConfigurationManager.AppSettings["RepositoryURL"] != null ? System.Configuration.ConfigurationManager.AppSettings["RepositoryURL"] : "http://www.feeds.example/repository";
+		internal static string					RepositoryURL = System.Configuration.ConfigurationManager.AppSettings["RepositoryURL"] ?? "http://www.feeds.example/repository";
+		private static string					prOverskriftDKFeedURL = System.Configuration.ConfigurationManager.AppSettings["OverskriftDKFeed"] ?? Form1000Kilder.OverskriftDKFeed;
+
 		/// <summary>
 		/// Address of the headline feed that the main window subscribes to, from the appSetting
-		/// OverskriftDKFeed, else Form1000Kilder.OverskriftDKFeed.
+		/// OverskriftDKFeed, else Form1000Kilder.OverskriftDKFeed. A property, not a field: Mono
+		/// runs AppData's field initializers when it compiles a method that reads one of its
+		/// fields, and the main window's constructor sets the resources they need only after that.
 		/// </summary>
-		internal static string					OverskriftDKFeedURL = System.Configuration.ConfigurationManager.AppSettings["OverskriftDKFeed"] != null ? System.Configuration.ConfigurationManager.AppSettings["OverskriftDKFeed"] : Form1000Kilder.OverskriftDKFeed;
+		internal static string OverskriftDKFeedURL
+		{
+			get { return prOverskriftDKFeedURL; }
+			set { prOverskriftDKFeedURL = value; }
+		}
 
 		/// <summary>
 		/// Window defaults and lower bounds; checkAndFixApplicationDimensions resets any stored

@@ -17,7 +17,7 @@ namespace QuameTix.Newsreader
 		{
 			InitializeComponent();
 			this.Text = ApplicationName;
-			txtError.Text = p_error.Replace("\r\n", "\n").Replace("\n", Environment.NewLine);
+			txtError.Text = p_error;
 		}
 
 		#region Designer Stuff

@@ -18,12 +18,10 @@ namespace QuameTix.Newsreader
 		private System.Windows.Forms.TextBox txtRegCode;
 		private System.Windows.Forms.Button btnOk;
 		private System.Windows.Forms.Button btnCancel;
-		private frm1000Kilder prFrm1000Kilder;
 
 		internal frmRegistration(frm1000Kilder p_frm1000Kilder)
 		{
 			InitializeComponent();
-			prFrm1000Kilder = p_frm1000Kilder;
 			UpdateUI();
 		}
 

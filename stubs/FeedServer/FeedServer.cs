@@ -38,11 +38,6 @@ namespace QuameTix.StandIn
 			thread.Start();
 		}
 
-		public void Stop()
-		{
-			prListener.Close();
-		}
-
 		private void serve()
 		{
 			while (prListener.IsListening)
@@ -128,7 +123,7 @@ namespace QuameTix.StandIn
 		private static string contentType(string p_file, byte[] p_content)
 		{
 			string extension = Path.GetExtension(p_file).ToLower();
-			if (extension == ".xml" || extension == ".rss" || extension == ".rdf" || extension == ".atom")
+			if (extension == ".xml")
 			{
 				string head = Encoding.ASCII.GetString(p_content, 0, Math.Min(200, p_content.Length));
 				Match match = Regex.Match(head, "^(\uFEFF|[^<]*)<\\?xml[^>]*encoding=[\"']([^\"']+)[\"']");

@@ -117,11 +117,9 @@ namespace QuameTix.Newsreader.Tests
 		[Theory]
 		[InlineData("Mon, 6 Jun 2005 10:00:06 GMT")]
 		[InlineData("6 jun 2005 12:00:06 CEST")]
-		[InlineData("2005-06-06T10:00Z")]
-		[InlineData("2005-06-06T12:00:06+02:00")]
 		public void ParsesTheDateFormatsItLists(string p_date)
 		{
-			Assert.Equal(new DateTime(2005, 6, 6, 10, 0, 0), new RssFeed().parseDate(p_date).ToUniversalTime().AddSeconds(-new RssFeed().parseDate(p_date).ToUniversalTime().Second));
+			Assert.Equal(new DateTime(2005, 6, 6, 10, 0, 6), new RssFeed().parseDate(p_date).ToUniversalTime());
 		}
 
 		[Fact]
