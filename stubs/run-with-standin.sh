@@ -5,7 +5,7 @@
 # the reader (a feed: link). The server's output goes to the terminal.
 set -eu
 here=$(cd "$(dirname "$0")" && pwd)
-port=${PORT:-8642}
+port=8642
 base="http://127.0.0.1:$port"
 bin="$here/../src/Newsreader/bin/Debug/net48"
 run="$here/FeedServer/bin/NewsInABox"
