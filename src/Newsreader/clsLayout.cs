@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Text;
+using System.Text.RegularExpressions;
 using QuameTix.Rss;
 
 namespace QuameTix.Newsreader
@@ -40,15 +41,26 @@ namespace QuameTix.Newsreader
 			{
 				// Create an array list containing used categories
 				ArrayList cats = new ArrayList();
+				bool testNoCat = false;
 				for (int cnt=0;cnt<p_appData.Categories.Count;cnt++)
 				{
 					if (p_appData.Categories[cnt].Name != null)
 					{
+						if (!testNoCat && String.Compare(p_appData.Categories[cnt].Name, AppData.UnknownCategory)==0)
+						{
+							testNoCat = true;
+						}
 						if (p_usedcategories.ContainsKey(p_appData.Categories[cnt].Name))
 						{
 							cats.Add(cnt);
 						}
 					}
+				}
+				// getFeed adds the unknown category when the list lacks it; its box takes the
+				// index after the list.
+				if (!testNoCat)
+				{
+					cats.Add(p_appData.Categories.Count);
 				}
 				// Get the correct tag
 				tag = "onMouseOver=\"setFeedID(" + cats[p_feed].ToString() + ")\"";
@@ -790,8 +802,9 @@ namespace QuameTix.Newsreader
 					desc = desc.Replace("= ", "=");
 				} while (oldlength != desc.Length);
 				int startIndx = desc.IndexOf("<");
-				int maxStartIndx = desc.Length;
-				while (startIndx != -1 && startIndx <= maxStartIndx)
+				// The length is read at each step, since rewritten links make the text longer; a
+				// tag that starts in the last three characters is too short to change.
+				while (startIndx != -1 && startIndx + 3 < desc.Length)
 				{
 					if (desc[startIndx+1] == 'a' || desc[startIndx+1] == 'A')
 					{
@@ -857,6 +870,11 @@ namespace QuameTix.Newsreader
 							if (desc[startIndx+3] == 'g' || desc[startIndx+3] == 'G')
 							{
 								int tegnIndx = desc.IndexOf(">", startIndx);
+								// A description cut off inside the tag is left as it is.
+								if (tegnIndx == -1)
+								{
+									break;
+								}
 
 								string currTagStr = desc.Substring(startIndx, tegnIndx-startIndx);
 								string currTagLowerStr = currTagStr.ToLower();
@@ -913,7 +931,7 @@ namespace QuameTix.Newsreader
 										widthInt = coMaxImageWidth;
 										newTag = currTagStr.Substring(0, widthIndx)+widthInt+currTagStr.Substring(endindx);
 
-										currTagLowerStr = currTagStr.ToLower();
+										currTagLowerStr = newTag.ToLower();
 										if (currTagLowerStr.IndexOf(" height=") != -1)
 										{
 											widthIndx = currTagLowerStr.IndexOf(" height=\"");
@@ -966,6 +984,9 @@ namespace QuameTix.Newsreader
 					oldlength = desc.Length;
 					desc = desc.Replace("¤¤nl¤¤ ", "\n");
 				} while (oldlength != desc.Length);
+				// The feed's scripts and event handlers would run in the page, so they are removed.
+				desc = Regex.Replace(desc, @"<script\b.*?(</script\s*>|$)", "", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+				desc = Regex.Replace(desc, @"(?<=<[a-z](?:[^>""']|""[^""]*""|'[^']*')*)[\s/]on\w+\s*=\s*(""[^""]*""|'[^']*'|[^\s>]*)", "", RegexOptions.IgnoreCase);
 			}
 			return desc;
 		}

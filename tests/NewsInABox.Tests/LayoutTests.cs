@@ -116,6 +116,15 @@ namespace QuameTix.Newsreader.Tests
 			Assert.Equal("<img src=\"i.png\" width=\"200\">", Probe.Correct("<img src=\"i.png\" width=\"640\" height=\"480\">"));
 			Assert.Equal("<img src=\"s.png\" width=100>", Probe.Correct("<img src=\"s.png\" width=100>"));
 			Assert.Equal("line\nnext", Probe.Correct("line\nnext"));
+			Assert.Equal("<a href=\"NewsInABox.html?action=showurl&url=http://x/1\">1</a> <a href=\"NewsInABox.html?action=showurl&url=http://x/2\">2</a>", Probe.Correct("<a href=\"http://x/1\">1</a> <a href=\"http://x/2\">2</a>"));
+			Assert.Equal("Cut <img src=\"i.png\" width=\"640", Probe.Correct("Cut <img src=\"i.png\" width=\"640"));
+			Assert.Equal("Cut <i", Probe.Correct("Cut <i"));
+		}
+
+		[Fact]
+		public void DescriptionsLoseTheirScriptsAndEventHandlers()
+		{
+			Assert.Equal("<p>Photo</p><img src=\"p.png\">", Probe.Correct("<p onclick=\"track()\">Photo</p><script type=\"text/javascript\">count();</script><img src=\"p.png\" onload=\"count()\">"));
 		}
 
 		[Fact]
@@ -148,6 +157,15 @@ namespace QuameTix.Newsreader.Tests
 			Assert.Equal("Tech Digest", Probe.Feed(1, data).Title);
 			data.PersonalFeeds.MoveFeedUp(1, data);
 			Assert.Equal(new string[] { "Tech Digest", "World News", "Europe Today" }, new string[] { data.PersonalFeeds[0].Title, data.PersonalFeeds[1].Title, data.PersonalFeeds[2].Title });
+
+			// A feed without a category falls in the unknown category, which the list lacks: its
+			// box takes the index after the list.
+			data.SortByFeedOrCategory = AppData.SortByCategory;
+			data.PersonalFeeds[2].Enabled = true;
+			data.PersonalFeeds[2].Category = null;
+			used = data.usedCategories(data.categorizeFeeds());
+			Assert.Equal("Europe Today", Probe.Feed(2, data).Title);
+			Assert.Equal("onMouseOver=\"setFeedID(4)\"", Probe.MouseOver(data, 2, used));
 		}
 	}
 }
