@@ -283,14 +283,14 @@ namespace QuameTix.Newsreader
 								}
 							}
 
-							// Makes sure the unknown category exists: the first blank name is
-							// renamed to it, and the loop stops at the first blank or exact match;
-							// the comparison here is case-sensitive, unlike Contains.
+							// Makes sure the unknown category exists: the first blank or missing
+							// name is renamed to it, and the loop stops at the first blank or exact
+							// match; the comparison here is case-sensitive, unlike Contains.
 							bool	v_containsUnknownCategory		= false;
 
 							for (int i=0;i<v_appData.Categories.Count; i++)
 							{
-								if (v_appData.Categories[i].Name.Length == 0)
+								if (v_appData.Categories[i].Name == null || v_appData.Categories[i].Name.Length == 0)
 								{
 									v_appData.Categories[i].Name = UnknownCategory;
 									v_containsUnknownCategory		= true;
@@ -471,9 +471,8 @@ namespace QuameTix.Newsreader
 
 					if (v_xmldoc.ChildNodes.Count > 0)
 					{
-						// Takes the document's second child node as the list element, which
-						// assumes the first child is the XML declaration.
-						v_child		= v_xmldoc.ChildNodes[1];
+						// The document element is the list, with or without an XML declaration.
+						v_child		= v_xmldoc.DocumentElement;
 						for (int i=0;i<v_child.ChildNodes.Count;i++)
 						{
 							v_itemNode	= v_child.ChildNodes[i];
@@ -481,9 +480,9 @@ namespace QuameTix.Newsreader
 							RssFeed v_newFeed	= new RssFeed();
 
 							// Each entry is read by position: a title attribute, then the URL as
-							// the first child and the category as the second; entries with fewer
-							// children leave those fields unset.
-							if (v_itemNode.Attributes.Count > 0)
+							// the first child and the category as the second; entries without
+							// the attribute or with fewer children leave those fields unset.
+							if (v_itemNode.Attributes["title"] != null)
 							{
 								v_newFeed.Title		= v_itemNode.Attributes["title"].InnerText;
 							}
@@ -517,10 +516,6 @@ namespace QuameTix.Newsreader
 			catch(Exception v_exception)
 			{
 				clsLog.debug(v_exception.Message + " - " + v_exception.StackTrace);
-
-				// On a parse failure the caller's reference is replaced through ref with a new
-				// empty AppData, so feeds merged before the failure are dropped.
-				p_appData			= new AppData();
 			}
 		}
 
@@ -558,7 +553,7 @@ namespace QuameTix.Newsreader
 
 					if (v_xmldoc.ChildNodes.Count > 0)
 					{
-						v_child		= v_xmldoc.ChildNodes[1];
+						v_child		= v_xmldoc.DocumentElement;
 						for (int i=0;i<v_child.ChildNodes.Count;i++)
 						{
 							v_itemNode	= v_child.ChildNodes[i];
@@ -742,7 +737,7 @@ namespace QuameTix.Newsreader
 
 					if (v_xmldoc.ChildNodes.Count > 0)
 					{
-						v_child		= v_xmldoc.ChildNodes[1];
+						v_child		= v_xmldoc.DocumentElement;
 						for (int i=0;i<v_child.ChildNodes.Count;i++)
 						{
 							v_itemNode	= v_child.ChildNodes[i];

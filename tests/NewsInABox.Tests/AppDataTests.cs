@@ -57,6 +57,13 @@ namespace QuameTix.Newsreader.Tests
 
 			Assert.Equal(2, loaded.ActiveTemplate);
 			Assert.Equal(new string[] { "News", "Hobby", AppData.UnknownCategory }, names(loaded.Categories));
+
+			// A category that the file keeps without a name becomes the unknown category.
+			data.Categories.Add((string)null);
+			AppData.SaveApplicationData(dir, data);
+			loaded = AppData.LoadAppData(dir, false);
+			Assert.Equal(2, loaded.ActiveTemplate);
+			Assert.Equal(new string[] { "News", AppData.UnknownCategory, "Hobby" }, names(loaded.Categories));
 		}
 
 		[Fact]
@@ -102,6 +109,21 @@ namespace QuameTix.Newsreader.Tests
 			Assert.Equal("World News", data.PersonalFeeds[1].Title);
 			Assert.Equal("News", data.PersonalFeeds[1].Category);
 			Assert.NotNull(data.FeedsETag);
+
+			// A list without an XML declaration, with an entry without a title, is merged too.
+			string repository = AppData.RepositoryURL;
+			AppData.RepositoryURL = TestEnvironment.BaseURL + "/plainlist";
+			TestEnvironment.Serve("plainlist/std.xml", "<feeds><feed id=\"4\"><url>" + TestEnvironment.BaseURL + "/untitled.xml</url></feed></feeds>");
+			try
+			{
+				AppData.FetchFeeds(ref data, true);
+			}
+			finally
+			{
+				AppData.RepositoryURL = repository;
+			}
+			Assert.Same(own, data.PersonalFeeds[0]);
+			Assert.Equal(TestEnvironment.BaseURL + "/untitled.xml", data.PersonalFeeds[3].URL);
 		}
 
 		[Fact]
