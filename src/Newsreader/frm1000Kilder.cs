@@ -859,14 +859,13 @@ namespace QuameTix.Newsreader
 		}
 
 		/// <summary>
-		/// Each event starts a new thread running the parameterless checkForNewFeed, which also
-		/// refetches and rerenders when a file was found.
+		/// The watcher raises its events on a thread of its own; each event queues the
+		/// parameterless checkForNewFeed on the UI thread, which also refetches and rerenders when
+		/// a file was found, one event after the other.
 		/// </summary>
 		private void NewFeedFileWatcher_Changed(object sender, FileSystemEventArgs e)
 		{
-			Thread checkNewFeedThread = new Thread(new ThreadStart(this.checkForNewFeed));
-			checkNewFeedThread.Name = "NewFeed";
-			checkNewFeedThread.Start();
+			this.BeginInvoke(new MethodInvoker(this.checkForNewFeed));
 		}
 
 		/// <summary>

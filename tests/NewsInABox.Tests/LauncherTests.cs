@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Threading;
+using System.Windows.Forms;
 using Microsoft.Win32;
 using Xunit;
 
@@ -88,11 +90,21 @@ namespace QuameTix.Newsreader.Tests
 			Assert.Equal("feed:" + url, File.ReadAllText(Path.Combine(TestEnvironment.UserDir, AppData.NewFeedFilename)));
 
 			frm1000Kilder reader = TestEnvironment.StartReader(null, false);
-			reader.Close();
-
 			Assert.False(File.Exists(Path.Combine(TestEnvironment.UserDir, AppData.NewFeedFilename)));
 			Assert.Equal(url, ((AppData)TestEnvironment.Field(reader, "prAppData")).PersonalFeeds[0].URL);
 			Assert.Contains("Launched story", TestEnvironment.Page);
+
+			// While the reader runs, the file watcher reports a new file on a thread of its own;
+			// the reader takes it up on its own thread, when its messages are handled.
+			StartNewsInABox.writeNewFeed("feed:" + TestEnvironment.Serve("watched.xml", TestEnvironment.Rss("watched", "Watched story")));
+			Thread watcher = new Thread(delegate() { TestEnvironment.Call(reader, "NewFeedFileWatcher_Changed", null, null); });
+			watcher.Start();
+			watcher.Join();
+			Thread.Sleep(2000);
+			Assert.DoesNotContain("Watched story", TestEnvironment.Page);
+			Application.DoEvents();
+			reader.Close();
+			Assert.Contains("Watched story", TestEnvironment.Page);
 		}
 	}
 }
