@@ -83,9 +83,9 @@ namespace QuameTix.Newsreader
                 // "Form1000Kilder_WindowTitle", so each derived form needs its own entry.
                 this.Text = r.getString(this.Name + "_WindowTitle");
             }
-            // Needs both major version above 4 and minor above 0: 5.1 passes, 5.0 does not. A
-            // manifest file beside the executable is also required.
-            if (System.Environment.OSVersion.Version.Major > 4 && System.Environment.OSVersion.Version.Minor > 0 && File.Exists(Application.ExecutablePath + ".manifest"))
+            // Needs version 5.1 or later: 5.1 and 6.0 pass, 5.0 does not. A manifest file beside
+            // the executable is also required.
+            if (System.Environment.OSVersion.Version >= new Version(5, 1) && File.Exists(Application.ExecutablePath + ".manifest"))
             {
                 for (int i = 0; i < this.Controls.Count; i++)
                 {

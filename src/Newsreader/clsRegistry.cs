@@ -109,9 +109,10 @@ namespace QuameTix.Newsreader
 						RegistryKey rkCommand = rkOpen.OpenSubKey("command");
 						if(rkCommand != null)
 						{
-							// The default value holds the whole command line; a match anywhere in
-							// it counts, so surrounding quotes and the %1 argument do not matter.
-							string res = rkCommand.GetValue("").ToString();
+							// The default value holds the whole command line, and a missing one reads
+							// as empty; a match anywhere in it counts, so surrounding quotes and the
+							// %1 argument do not matter.
+							string res = rkCommand.GetValue("", "").ToString();
 							if(res.IndexOf(p_path + co1000KilderExe) >= 0)
 								resValue = 1;
 							else if(res.IndexOf(p_path + coStart1000KilderExe) >= 0)
@@ -160,6 +161,7 @@ namespace QuameTix.Newsreader
 				RegistryKey rk = Registry.ClassesRoot.OpenSubKey("feed");
 				if (rk != null)
 				{
+					rk.Close();
 					try
 					{
 						// Deleting first drops values or verbs left by another handler; a failed
