@@ -168,11 +168,11 @@ namespace QuameTix.Rss
         /// Both positions come from the enabled list and are mapped to full-list positions;
         /// removing feed1 shifts feed2 left, so inserting at feed2's old index lands feed1 just
         /// after it: A, B (disabled), C with p_feed 0 maps to 0 and 2, removal gives B, C,
-        /// insertion gives B, C, A.
+        /// insertion gives B, C, A. The last enabled feed stays where it is.
         /// </summary>
         internal void MoveFeedDown(int p_feed, QuameTix.Newsreader.AppData p_appData)
         {
-            if (p_feed < List.Count && p_feed > -1)
+            if (p_feed < p_appData.enabledFeeds().Count - 1 && p_feed > -1)
             {
                 RssFeeds enabledFeeds = p_appData.enabledFeeds();
                 RssFeed feed1 = enabledFeeds.getItem(p_feed);
@@ -189,11 +189,12 @@ namespace QuameTix.Rss
 
         /// <summary>
         /// Here feed2 lies before feed1, so removal does not shift it and feed1 lands directly in
-        /// front: A, B (disabled), C with p_feed 1 maps to 2 and 0 and gives C, A, B.
+        /// front: A, B (disabled), C with p_feed 1 maps to 2 and 0 and gives C, A, B. The first
+        /// enabled feed stays where it is.
         /// </summary>
         internal void MoveFeedUp(int p_feed, QuameTix.Newsreader.AppData p_appData)
         {
-            if (p_feed < List.Count && p_feed > -1)
+            if (p_feed < p_appData.enabledFeeds().Count && p_feed > 0)
             {
                 RssFeeds enabledFeeds = p_appData.enabledFeeds();
                 RssFeed feed1 = enabledFeeds.getItem(p_feed);

@@ -61,6 +61,9 @@ namespace QuameTix.Newsreader.Tests
 			navigate("NewsInABox.html?action=movedown&feedid=0");
 			Assert.Equal(new string[] { "Europe Today", "Tech Digest", "World News" }, feedTitles());
 			Assert.True(before("<b>Tech Digest</b>", "<b>World News</b>"));
+			prData.PersonalFeeds.MoveFeedUp(0, prData);
+			prData.PersonalFeeds.MoveFeedDown(2, prData);
+			Assert.Equal(new string[] { "Europe Today", "Tech Digest", "World News" }, feedTitles());
 		}
 
 		[Fact]
