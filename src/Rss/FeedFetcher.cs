@@ -3,7 +3,7 @@
  * One shared instance holds one mutex per slot; each worker blocks until it wins any free mutex,
  * records itself as the slot's owner, fetches, then releases. The owner table lets the release
  * find its mutex, since a Mutex must be released by the thread that acquired it, and lets
- * WaitForFetchToFinish poll for busy slots.
+ * WaitForFetchToFinish poll for busy slots, beside a count of the fetches not yet finished.
  */
 using System.Threading;
 using System.Windows.Forms;
@@ -15,6 +15,8 @@ namespace QuameTix.Rss
         Mutex[] prMutex;
         Thread[] prThreads;
         int prMaxSemaphoreValue;
+        // Threads started by FetchFeeds that have not finished their fetch, queued ones included.
+        int prPendingFetches;
         private static FeedFetcher prFeedFetcher;
         
 
@@ -67,15 +69,17 @@ namespace QuameTix.Rss
             {
                 if (prThreads[i] == Thread.CurrentThread)
                 {
-                    prMutex[i].ReleaseMutex();
+                    // The entry is cleared first, so it cannot clear the entry of the thread that
+                    // takes the slot next.
                     prThreads[i] = null;
+                    prMutex[i].ReleaseMutex();
                 }
             }
         }
 
         /// <summary>
-        /// Counts owned slots and sleeps 500 ms after each count, returning once a count finds
-        /// none.
+        /// Counts unfinished fetches and owned slots and sleeps 500 ms after each count, returning
+        /// once a count finds none.
         /// </summary>
         internal void WaitForFetchToFinish()
         {
@@ -83,7 +87,7 @@ namespace QuameTix.Rss
             int waitCount = prMaxSemaphoreValue;	// max number of waits
             while (waitCount > 0)
             {
-                waitCount = 0;
+                waitCount = prPendingFetches;
                 for (int ix = 0; ix < prMaxSemaphoreValue; ix++)
                 {
                     if (prThreads[ix] != null)
@@ -108,6 +112,7 @@ namespace QuameTix.Rss
                         FetcherThread ft = new FetcherThread(p_feeds[i]);
                         Thread fetcherThread = new Thread(new ThreadStart(ft.run));
                         fetcherThread.Name = "FF: " + p_feeds[i].URL;
+                        Interlocked.Increment(ref prPendingFetches);
                         fetcherThread.Start();
                     }
                 }
@@ -134,6 +139,7 @@ namespace QuameTix.Rss
                 
                 // release the mutex when you are finished
                 FeedFetcher.prFeedFetcher.ReleaseSemaphore();
+                Interlocked.Decrement(ref FeedFetcher.prFeedFetcher.prPendingFetches);
 
 
             }

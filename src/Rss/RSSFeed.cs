@@ -513,10 +513,10 @@ namespace QuameTix.Rss
                 this.Items.Add(p_feed.Items[intPos]);
             }//for
 
-            // Rebuilds this feed's hash table from p_feed's items. Duplicates found at this step
-            // are removed from p_feed.Items, and each kept item takes its FetchedCount from
-            // p_feed.
-            this.fillFeedItemsMD5(p_feed);
+            // Rebuilds this feed's hash table from the items just copied. Duplicates found at this
+            // step are removed from this.Items, and each kept item takes the FetchedCount copied
+            // from p_feed.
+            this.fillFeedItemsMD5(this);
         }//setValues
 
 		/// <summary>Dispose </summary>
@@ -829,16 +829,9 @@ namespace QuameTix.Rss
             System.Xml.XmlDocument v_doc = null;
             try
             {
-                String v_xmlText = "";
-                // The file is decoded as ISO-8859-1 whatever its XML declaration says, and the
-                // resulting string is parsed. The declaration's encoding therefore plays no part
-                // in decoding.
-                System.IO.StreamReader v_sr = new System.IO.StreamReader(p_filename, System.Text.Encoding.GetEncoding("iso-8859-1"));
-                v_xmlText = v_sr.ReadToEnd();
-                v_sr.Close();
-                v_sr = null;
-                
-                System.IO.StringReader v_sreader = new System.IO.StringReader(v_xmlText);
+                // The file's bytes are parsed as they are, so its byte order mark or XML
+                // declaration decides how they are decoded.
+                System.IO.MemoryStream v_sreader = new System.IO.MemoryStream(System.IO.File.ReadAllBytes(p_filename));
                 System.Xml.XmlTextReader v_xmlreader = new System.Xml.XmlTextReader(v_sreader);
                 // With no resolver, the reader does not load external DTDs or entities that the
                 // file refers to.
@@ -914,15 +907,14 @@ namespace QuameTix.Rss
                 if (p_lastModified != null && p_lastModified.Length > 0)
                 {
                     // DateTime.Parse turns the stored header text into the IfModifiedSince
-                    // property. If parsing throws, the catch tries to add the raw text as the
-                    // header instead.
+                    // property. If parsing throws, the request goes without that header, since
+                    // the raw text cannot be added as a header of this name.
                     v_request.IfModifiedSince = DateTime.Parse(p_lastModified);
                 }//if
             }//try
             catch (Exception e)
             {
                 clsLog.debug(e.Message + " - p_lastModified:" + p_lastModified);
-                v_request.Headers.Add("If-Modified-Since", p_lastModified);
             }//catch
             
             if(p_Etag != null && p_Etag.Length > 0)
@@ -1070,6 +1062,11 @@ namespace QuameTix.Rss
                     clsLog.debug("WebException:" + e.Message + " - URL:" + p_url + " - " + e.StackTrace + " - " + e.Status + " - " + e.Response);
                     System.Diagnostics.Debug.WriteLine("WebException:" + e.Message + " - URL:" + p_url + " - " + e.StackTrace + " - " + e.Status + " - " + e.Response);
                 }//else
+                // The error's response holds the connection until it is closed.
+                if (e.Response != null)
+                {
+                    e.Response.Close();
+                }//if
                 v_doc = null;
             }//catch
             catch (Exception e)
@@ -1118,9 +1115,13 @@ namespace QuameTix.Rss
                 }//if
                 else
                 {
-                    // These bytes are consumed from the stream, so they are put back in front of
-                    // the decoded text further down.
-                    resp_stream.Read(buff,0,buff.Length);
+                    // The body is read into memory, so after the check it is decoded from the
+                    // start, or from just after a byte order mark, in the encoding found.
+                    System.IO.MemoryStream v_body = new System.IO.MemoryStream();
+                    resp_stream.CopyTo(v_body);
+                    resp_stream = v_body;
+                    v_body.Position = 0;
+                    v_body.Read(buff,0,buff.Length);
                     
                     // When the buffer starts like an XML declaration, its bytes are turned into
                     // one char per byte and split on spaces, newlines and question marks to find
@@ -1179,8 +1180,8 @@ namespace QuameTix.Rss
                     else if(buff[0] == 0xEF && buff[1] == 0xBB && buff[2] == 0xBF) 
                     {
                         // A byte order mark fixes the encoding. v_ByteOffset is the number of
-                        // leading buffer bytes left out of the output, so the mark does not reach
-                        // the text.
+                        // leading bytes left out of the decoding, so the mark does not reach the
+                        // text.
                         v_encoding = "UTF-8";
                         v_ByteOffset = 3;
                     }//else if
@@ -1204,12 +1205,13 @@ namespace QuameTix.Rss
                     else if(buff[0] == 0xFF && buff[1] ==0xFE)
                     {
                         v_encoding = "UTF-16LE";
-                        v_ByteOffset = 4;
+                        v_ByteOffset = 2;
                     }//else if
                     else
                     {
                         v_encoding = "utf-8"; //the default if the xml-definition does not specify encoding and not one is specified in the contenttype
                     }//else
+                    v_body.Position = v_ByteOffset;
                 }//else
             }//else
             
@@ -1230,19 +1232,9 @@ namespace QuameTix.Rss
 
             System.Text.StringBuilder output=new System.Text.StringBuilder();
             
-            // When no check read happened, buff is all zeros and nothing is prepended. Otherwise
-            // the checked bytes after v_ByteOffset are added one char per byte before the rest of
-            // the stream is decoded.
-            if(buff[0] != 0)
-            {
-                for(int v_i = v_ByteOffset; v_i < buff.Length; v_i++)
-                {
-                    output.Append(((char)buff[v_i]).ToString());
-                }//for
-            }//if
             buff = null;
             
-            // ReadToEnd decodes the remaining stream with the chosen encoding.
+            // ReadToEnd decodes the stream with the chosen encoding.
             output.Append(resp_sr.ReadToEnd());
             // The response is closed here, so callers must not use it after getXMLText returns.
             resp.Close();
@@ -1492,13 +1484,13 @@ namespace QuameTix.Rss
                     case "item":
                     case "entry":
                         {
-                            // readItem builds the item from the element's children. Items with
-                            // neither a title nor a description are dropped before hashing, so
-                            // they never take up a link in the table.
+                            // readItem builds the item from the element's children, and gives null
+                            // for an empty element. Items with neither a title nor a description
+                            // are dropped before hashing, so they never take up a link in the table.
                             RssItem v_rssItem = readItem(p_xmlNode.ChildNodes[v_i]);
 
                             //only use items which has a description or a title (some feeds (in Portugese(?)) has items with neither a title nor a description)
-                            if ((v_rssItem.Title != null && v_rssItem.Title.Length > 0) || (v_rssItem.Description != null && v_rssItem.Description.Length > 0))
+                            if (v_rssItem != null && ((v_rssItem.Title != null && v_rssItem.Title.Length > 0) || (v_rssItem.Description != null && v_rssItem.Description.Length > 0)))
                             {
                                 //check for duplicates by md5 hashcode
                                 String v_md5 = getMD5(v_rssItem);
@@ -1667,7 +1659,7 @@ namespace QuameTix.Rss
                     //dc:description
                     case "summary":
                     case "teaser":
-                    case "dcdescription":
+                    case "dc:description":
                     case "description":
                         {
                             String v_summary = p_xmlNode.ChildNodes[v_i].InnerText;
@@ -1831,12 +1823,10 @@ namespace QuameTix.Rss
                                     {"bst", "+0100"},
                                     {"cdt", "-0500"},
                                     {"cet", "+0100"},
-                                    {"cst", "+0930"},
                                     {"cst", "-0600"},
                                     {"cxt", "+0700"},
                                     {"edt", "-0400"},
                                     {"eet", "+0200"},
-                                    {"est", "+1000"},
                                     {"est", "-0500"},
                                     {"gmt", "+0000"},
                                     {"haa", "-0300"},

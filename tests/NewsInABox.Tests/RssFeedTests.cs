@@ -1,8 +1,11 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading;
 using QuameTix.Rss;
 using Xunit;
 
@@ -47,6 +50,11 @@ namespace QuameTix.Newsreader.Tests
 			Assert.Equal(1, requests("304 /conditional.xml"));
 			Assert.Equal(2, f.Items.Count);
 			Assert.True(f.LastFetch > past);
+
+			// A stored Last-Modified that is no date is not sent, and the feed is fetched.
+			RssFeed garbled = feed(url);
+			garbled.LastModified = "yesterday";
+			Assert.True(garbled.Fetch());
 		}
 
 		[Fact]
@@ -112,11 +120,16 @@ namespace QuameTix.Newsreader.Tests
 			Assert.Equal(new string[] { "Europe Today", "Daily news from Europe", TestEnvironment.BaseURL + "/europe/" }, new string[] { atom.Title, atom.Description, atom.Link });
 			Assert.Equal(TestEnvironment.BaseURL + "/europe/rail.html", atom.Items[0].Link);
 			Assert.Equal(new DateTime(2026, 12, 16, 18, 20, 0, DateTimeKind.Utc), atom.Items[1].PubDate.ToUniversalTime());
+
+			RssFeed empty = feed(TestEnvironment.Serve("empty-item.xml", "<?xml version=\"1.0\"?><rss version=\"2.0\"><channel><title>e</title><item/><item><title>a</title><link>http://a/</link></item></channel></rss>"));
+			Assert.True(empty.Fetch());
+			Assert.Equal("a", ((RssItem)Assert.Single(empty.Items)).Title);
 		}
 
 		[Theory]
 		[InlineData("Mon, 6 Jun 2005 10:00:06 GMT")]
 		[InlineData("6 jun 2005 12:00:06 CEST")]
+		[InlineData("6 Jun 2005 05:00:06 EST")]
 		public void ParsesTheDateFormatsItLists(string p_date)
 		{
 			Assert.Equal(new DateTime(2005, 6, 6, 10, 0, 6), new RssFeed().parseDate(p_date).ToUniversalTime());
@@ -204,6 +217,29 @@ namespace QuameTix.Newsreader.Tests
 			fetcher.WaitForFetchToFinish();
 
 			Assert.Equal(new int[] { 2, 2, 2, 0 }, new int[] { feeds[0].Items.Count, feeds[1].Items.Count, feeds[2].Items.Count, feeds[3].Items.Count });
+
+			// A feed whose host answers after two seconds, fetched alone, is read before the wait ends.
+			TcpListener slow = new TcpListener(IPAddress.Loopback, 0);
+			slow.Start();
+			RssFeeds slowFeeds = new RssFeeds();
+			slowFeeds.Add(feed("http://127.0.0.1:" + ((IPEndPoint)slow.LocalEndpoint).Port + "/slow.xml"));
+			new Thread(delegate()
+			{
+				using (TcpClient client = slow.AcceptTcpClient())
+				{
+					NetworkStream stream = client.GetStream();
+					stream.Read(new byte[4096], 0, 4096);
+					Thread.Sleep(2000);
+					byte[] body = Encoding.UTF8.GetBytes(TestEnvironment.Rss("slow", "a"));
+					byte[] head = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Type: text/xml; charset=utf-8\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n");
+					stream.Write(head, 0, head.Length);
+					stream.Write(body, 0, body.Length);
+				}
+				slow.Stop();
+			}).Start();
+			fetcher.FetchFeeds(slowFeeds);
+			fetcher.WaitForFetchToFinish();
+			Assert.Single(slowFeeds[0].Items);
 		}
 	}
 }
