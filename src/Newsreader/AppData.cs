@@ -140,12 +140,11 @@ namespace QuameTix.Newsreader
 
 			this.ActiveTemplate			= 4;
 			this.SortByFeedOrCategory	= SortByCategory;
-			this.MinutesBetweenFetches	= 60;
+			this.MinutesBetweenFetches	= Form1000Kilder.DefaultMinutesBetweenFetches;
 			this.MaxNewsItemsInEachCategory = 20;
 			this.ShowCommsBox			= true;
 			this.ShowHeader				= true;
-			// FixRegistry starts at 1, the value of SortByFeed.
-			this.FixRegistry			= SortByFeed;
+			this.FixRegistry			= 1;
 			this.FeedsETag				= "";
 			this.FeedsLastModified		= "";
 
@@ -787,9 +786,9 @@ namespace QuameTix.Newsreader
 							   + "fc="
 							   + this.PersonalFeeds.Count
 							   + "&"
-							   + "v=v2.0.1"
+							   + "v=" + Form1000Kilder.Version
 							   + "&"
-							   + "a=NewsInABox"
+							   + "a=" + Form1000Kilder.ApplicationName
 							   + "&"
 							   + "os="
 							   + RssFeed.getOSVersion()

@@ -37,7 +37,7 @@ namespace QuameTix.Newsreader
 		{
 			string tag = "";
 
-			if (p_appData.SortByFeedOrCategory == 2)
+			if (p_appData.SortByFeedOrCategory == AppData.SortByCategory)
 			{
 				// Create an array list containing used categories
 				ArrayList cats = new ArrayList();
@@ -217,7 +217,7 @@ namespace QuameTix.Newsreader
 		protected static RssFeed getFeed(int p_feedNo, AppData p_appData, Hashtable p_categorizedFeeds, Hashtable p_usedCategories, RssFeeds p_enabledFeeds)
 		{
 			RssFeed feed = null;
-			if (p_appData.SortByFeedOrCategory == 2 && p_categorizedFeeds != null)
+			if (p_appData.SortByFeedOrCategory == AppData.SortByCategory && p_categorizedFeeds != null)
 			{
 				ArrayList cats = new ArrayList();
 				bool testNoCat = false;
@@ -454,7 +454,7 @@ namespace QuameTix.Newsreader
 					sb.Append(mouseOverTag(p_appData, cnt, p_usedCategories));
 					sb.Append(">");
 
-					if (p_appData.SortByFeedOrCategory == 2)
+					if (p_appData.SortByFeedOrCategory == AppData.SortByCategory)
 					{
 						if (feed.Category != null && feed.Category.Length > 0)
 						{
@@ -474,7 +474,7 @@ namespace QuameTix.Newsreader
 					{
 						string title = feed.Items[cnt2].Description;
 						
-						if (feed.Items[cnt2].FetchedCount <= 2)
+						if (feed.Items[cnt2].FetchedCount <= AppData.NewArticle)
 						{
 							if (rowClass.Equals("odd"))
 							{
@@ -524,7 +524,7 @@ namespace QuameTix.Newsreader
 						sb.Append("');\">");
 						sb.Append(htmlText(feed.Items[cnt2].Title));
 						sb.Append("</SPAN>\n");
-						if (p_appData.SortByFeedOrCategory == 2 
+						if (p_appData.SortByFeedOrCategory == AppData.SortByCategory 
 							&& feed.Items[cnt2].FeedTitle != null && feed.Items[cnt2].FeedTitle.Length >0)
 						{
 							sb.Append(" <SPAN CLASS=\"kildeangivelse\"> (" + htmlText(feed.Items[cnt2].FeedTitle) + ")</SPAN>");
@@ -567,16 +567,16 @@ namespace QuameTix.Newsreader
 		{
 			if (p_feed != null && p_feed.Items.Count > 0)
 			{				
-				if (p_feed.Items[0].FetchedCount <= 2)
+				if (p_feed.Items[0].FetchedCount <= AppData.NewArticle)
 				{
 					p_sb.Append("<a name=\"");
 					p_sb.Append(NewArticleAnchor);
 					p_sb.Append("\"></a>");
 				}
-				if (p_appData.SortByFeedOrCategory == 2
+				if (p_appData.SortByFeedOrCategory == AppData.SortByCategory
 					&& p_feed.Items[0].FeedTitle != null && p_feed.Items[0].FeedTitle.Length >0)
 				{
-					if (p_feed.Items[0].FetchedCount <= 2)
+					if (p_feed.Items[0].FetchedCount <= AppData.NewArticle)
 					{
 						p_sb.Append("<DIV CLASS=\"NewItemFeedTitle\"><P>");
 					}
@@ -593,7 +593,7 @@ namespace QuameTix.Newsreader
 				else
 				{
 					p_sb.Append("<DIV class=story><DIV class=storySpace>");
-					if (p_feed.Items[0].FetchedCount <= 2)
+					if (p_feed.Items[0].FetchedCount <= AppData.NewArticle)
 					{
 						p_sb.Append("<H1 class=newodd>");
 					}
@@ -645,16 +645,16 @@ namespace QuameTix.Newsreader
 		{
 			if (p_feed != null && p_feed.Items[p_indx] != null)
 			{				
-				if (p_feed.Items[p_indx].FetchedCount <= 2)
+				if (p_feed.Items[p_indx].FetchedCount <= AppData.NewArticle)
 				{
 					p_sb.Append("<a name=\"");
 					p_sb.Append(NewArticleAnchor);
 					p_sb.Append("\"></a>");
 				}
-				if (p_appData.SortByFeedOrCategory == 2
+				if (p_appData.SortByFeedOrCategory == AppData.SortByCategory
 					&& p_feed.Items[p_indx].FeedTitle != null && p_feed.Items[p_indx].FeedTitle.Length >0)
 				{
-					if (p_feed.Items[p_indx].FetchedCount <= 2)
+					if (p_feed.Items[p_indx].FetchedCount <= AppData.NewArticle)
 					{
 						p_sb.Append("<DIV CLASS=\"NewItemFeedTitle\"><P>");
 					}
@@ -671,7 +671,7 @@ namespace QuameTix.Newsreader
 				else
 				{
 					p_sb.Append("<DIV class=story><DIV class=storySpace>");
-					if (p_feed.Items[p_indx].FetchedCount <= 2)
+					if (p_feed.Items[p_indx].FetchedCount <= AppData.NewArticle)
 					{
 						p_sb.Append("<H2 class=newodd>");
 					}
@@ -724,16 +724,16 @@ namespace QuameTix.Newsreader
 		{
 			if (p_feed != null && p_feed.Items[p_indx] != null)
 			{				
-				if (p_feed.Items[p_indx].FetchedCount <= 2)
+				if (p_feed.Items[p_indx].FetchedCount <= AppData.NewArticle)
 				{
 					p_sb.Append("<a name=\"");
 					p_sb.Append(NewArticleAnchor);
 					p_sb.Append("\"></a>");
 				}
-				if (p_appData.SortByFeedOrCategory == 2
+				if (p_appData.SortByFeedOrCategory == AppData.SortByCategory
 					&& p_feed.Items[p_indx].FeedTitle != null && p_feed.Items[p_indx].FeedTitle.Length >0)
 				{
-					if (p_feed.Items[p_indx].FetchedCount <= 2)
+					if (p_feed.Items[p_indx].FetchedCount <= AppData.NewArticle)
 					{
 						p_sb.Append("<DIV CLASS=\"NewItemFeedTitle\">");
 					}
@@ -749,7 +749,7 @@ namespace QuameTix.Newsreader
 				else
 				{
 					p_sb.Append("<DIV class=story><DIV class=storySpace>");
-					if (p_feed.Items[p_indx].FetchedCount <= 2)
+					if (p_feed.Items[p_indx].FetchedCount <= AppData.NewArticle)
 					{
 						p_sb.Append("<H3 class=newodd>");
 					}

@@ -67,7 +67,7 @@ namespace QuameTix.Newsreader
 					temp.Append("<DIV ");
 					temp.Append(mouseOverTag(p_appData,0,usedCategories));
 					temp.Append(">\n");
-					if(p_appData.SortByFeedOrCategory == 2)
+					if(p_appData.SortByFeedOrCategory == AppData.SortByCategory)
 					{
 						addFeedTitleCompact(temp,HttpUtility.HtmlEncode(feed.Category));
 					}

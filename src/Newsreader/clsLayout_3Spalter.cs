@@ -70,7 +70,7 @@ namespace QuameTix.Newsreader
 							temp.Append("<DIV ");
 							temp.Append(mouseOverTag(p_appData,i,usedCategories));
 							temp.Append(">\n");
-							if(p_appData.SortByFeedOrCategory == 2)
+							if(p_appData.SortByFeedOrCategory == AppData.SortByCategory)
 							{
 								addFeedTitleCompact(temp,HttpUtility.HtmlEncode(feed.Category));
 							}

@@ -70,7 +70,7 @@ namespace QuameTix.Newsreader
 					temp3.Append("<DIV ");
 					temp3.Append(mouseOverTag(p_appData,0,usedCategories));
 					temp3.Append(">\n");
-					if(p_appData.SortByFeedOrCategory == 2)
+					if(p_appData.SortByFeedOrCategory == AppData.SortByCategory)
 					{
 						addFeedTitleCompact(temp3,HttpUtility.HtmlEncode(feed.Category));
 					}
@@ -118,7 +118,7 @@ namespace QuameTix.Newsreader
 						temp.Append("<DIV ");
 						temp.Append(mouseOverTag(p_appData,1,usedCategories));
 						temp.Append(">");
-						if(p_appData.SortByFeedOrCategory == 2)
+						if(p_appData.SortByFeedOrCategory == AppData.SortByCategory)
 						{
 							addFeedTitleCompact(temp,HttpUtility.HtmlEncode(feed.Category));
 						}
@@ -160,7 +160,7 @@ namespace QuameTix.Newsreader
 						temp2.Append("<DIV ");
 						temp2.Append(mouseOverTag(p_appData,2,usedCategories));
 						temp2.Append(">");
-						if(p_appData.SortByFeedOrCategory == 2)
+						if(p_appData.SortByFeedOrCategory == AppData.SortByCategory)
 						{
 							addFeedTitleCompact(temp2,HttpUtility.HtmlEncode(feed.Category));
 						}

@@ -69,7 +69,7 @@ namespace QuameTix.Newsreader
 							temp.Append("<DIV ");
 							temp.Append(mouseOverTag(p_appData,i,usedCategories));
 							temp.Append(">\n");
-							if(p_appData.SortByFeedOrCategory == 2)
+							if(p_appData.SortByFeedOrCategory == AppData.SortByCategory)
 							{
 								addFeedTitleCompact(temp,HttpUtility.HtmlEncode(feed.Category));
 							}
@@ -98,7 +98,7 @@ namespace QuameTix.Newsreader
 								temp.Append("');\">");
 								temp.Append(HttpUtility.HtmlEncode(feed.Items[j].Title));
 								temp.Append("</SPAN>\n");
-								if(p_appData.SortByFeedOrCategory == 2 && feed.Items[j].FeedTitle != null && feed.Items[j].FeedTitle.Length > 0)
+								if(p_appData.SortByFeedOrCategory == AppData.SortByCategory && feed.Items[j].FeedTitle != null && feed.Items[j].FeedTitle.Length > 0)
 								{
 									temp.Append(" <SPAN CLASS=\"kildeangivelse\">"+ " (" + HttpUtility.HtmlEncode(feed.Items[j].FeedTitle) + ")");
 								}

@@ -483,7 +483,7 @@ namespace QuameTix.Newsreader
 				{
 					// The error text is URL-encoded because it holds newlines and stack frames;
 					// version, OS and registration state go along as extra query fields.
-					string strReqURL = "http://crashreports.example/crashdump.pl?v=v" + ApplicationVersionNo + "&a=" + ApplicationName + "&exd=" + HttpUtility.UrlEncode(strError) + "&os=" + RssFeed.getOSVersion() + "&r=" + clsRegistry.isRegistered();
+					string strReqURL = "http://crashreports.example" + CrashDumpURL + "?v=v" + ApplicationVersionNo + "&a=" + ApplicationName + "&exd=" + HttpUtility.UrlEncode(strError) + "&os=" + RssFeed.getOSVersion() + "&r=" + clsRegistry.isRegistered();
 					objResponse = RssFeed.getResponse(strReqURL);
 					// A null response is not recorded as an error here; only a non-OK status code
 					// is.
@@ -727,7 +727,7 @@ namespace QuameTix.Newsreader
 			//
 			// Fetch feeds through FeedFetcher-class
 			//
-			FeedFetcher ff = FeedFetcher.getInstance(25);
+			FeedFetcher ff = FeedFetcher.getInstance(FeedFetcherThreads);
 			// FetchFeeds hands the list to the fetcher and WaitForFetchToFinish blocks until it is
 			// done, so callers render only complete data.
 			ff.FetchFeeds(prAppData.PersonalFeeds);
@@ -800,7 +800,7 @@ namespace QuameTix.Newsreader
 			StreamReader sr = null;
 			try
 			{
-                string strNewFeedFilename = getUserLocalAppDir() + Path.DirectorySeparatorChar + "newFeed.dat";
+                string strNewFeedFilename = getUserLocalAppDir() + Path.DirectorySeparatorChar + AppData.NewFeedFilename;
 				if (File.Exists(strNewFeedFilename))
 				{
 					clsLog.debug("newFeed.dat found.");
@@ -842,7 +842,7 @@ namespace QuameTix.Newsreader
 				{
 					this.prNewFeedFileWatcher = new FileSystemWatcher();
 					prNewFeedFileWatcher.Path = getUserLocalAppDir();
-					prNewFeedFileWatcher.Filter = "newFeed.dat";
+					prNewFeedFileWatcher.Filter = AppData.NewFeedFilename;
 					prNewFeedFileWatcher.EnableRaisingEvents = true;
 					prNewFeedFileWatcher.IncludeSubdirectories = false;
 					prNewFeedFileWatcher.NotifyFilter = NotifyFilters.Size | NotifyFilters.LastWrite | NotifyFilters.LastAccess | NotifyFilters.CreationTime;
@@ -937,9 +937,9 @@ namespace QuameTix.Newsreader
 					switch (strAction.ToLower())
 					{
 						case "deletefeed":
-							// Deleting is only offered in sort mode 1; in any other mode the user
+							// Deleting is only offered when sorting by feed; by category the user
 							// just gets an information message.
-							if (prAppData.SortByFeedOrCategory == 1)
+							if (prAppData.SortByFeedOrCategory == AppData.SortByFeed)
 							{
 								DialogResult objRes = MessageBox.Show(this,frm1000Kilder.AppResources.getString("frm1000Kilder_DeleteFeed_Warning"),frm1000Kilder.AppResources.getString("frm1000Kilder_DeleteFeed_MsgBoxTitle"),MessageBoxButtons.YesNo, MessageBoxIcon.Question,MessageBoxDefaultButton.Button2);
 								if (objRes == DialogResult.Yes)
@@ -960,10 +960,10 @@ namespace QuameTix.Newsreader
 							try
 							{
 								int intSender = Int32.Parse(strFeedId);
-								// Sort mode 2 moves a category; any other mode moves a single
-								// feed. A bad id throws inside the try and is only logged. movetop
-								// and movedown below follow the same pattern.
-								if (prAppData.SortByFeedOrCategory == 2)
+								// Sorting by category moves a category; sorting by feed moves a
+								// single feed. A bad id throws inside the try and is only logged.
+								// movetop and movedown below follow the same pattern.
+								if (prAppData.SortByFeedOrCategory == AppData.SortByCategory)
 								{
 									prAppData.Categories.MoveCategoryUp(intSender, prAppData);
 								}
@@ -982,7 +982,7 @@ namespace QuameTix.Newsreader
 							try
 							{
 								int intSender = Int32.Parse(strFeedId);
-								if (prAppData.SortByFeedOrCategory == 2)
+								if (prAppData.SortByFeedOrCategory == AppData.SortByCategory)
 								{
 									prAppData.Categories.MoveCategoryToTop(intSender, prAppData);
 								}
@@ -1001,7 +1001,7 @@ namespace QuameTix.Newsreader
 							try
 							{
 								int intSender = Int32.Parse(strFeedId);
-								if (prAppData.SortByFeedOrCategory == 2)
+								if (prAppData.SortByFeedOrCategory == AppData.SortByCategory)
 								{
 									prAppData.Categories.MoveCategoryDown(intSender, prAppData);
 								}

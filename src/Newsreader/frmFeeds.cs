@@ -537,7 +537,7 @@ namespace QuameTix.Newsreader
 				// If first time or less than two items have been fetched
 				// then the user properly has not had time to see that this
 				// feed didn't parse properly - hightlist this feed.
-				if( prTmpFeeds[j].FetchedCount <= 2 )
+				if( prTmpFeeds[j].FetchedCount <= AppData.NewArticle )
 				{
 					userFeedNode.BackColor = Color.FromArgb( 132, 255, 132);
 					// Of several new feeds, the last one processed becomes the node selected after

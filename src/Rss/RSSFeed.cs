@@ -936,7 +936,7 @@ namespace QuameTix.Rss
             v_request.Method = "GET";
             v_request.Accept = "*/*";
             // The agent string includes the operating system description from getOSVersion.
-            v_request.UserAgent = "Mozilla/4.0 (compatible; NewsInABox v2.0.1; " + getOSVersion() + "; http://www.feedtool.example/agent)";
+            v_request.UserAgent = "Mozilla/4.0 (compatible; " + Form1000Kilder.ApplicationName + " " + Form1000Kilder.Version + "; " + getOSVersion() + "; http://www.feedtool.example/agent)";
             
             System.Net.HttpWebResponse v_response = (System.Net.HttpWebResponse)v_request.GetResponse();
             return v_response;

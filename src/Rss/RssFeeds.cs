@@ -233,12 +233,12 @@ namespace QuameTix.Rss
         /// </summary>
         internal void CheckAndFixFetchedCount()
         {
-            // check if feedCount is like the others if it is <= 2
+            // check if feedCount is like the others if it is new
             int zeroFeeds = 0;
             for (int i = 0; i < List.Count; i++)
             {
                 RssFeed rf = (RssFeed)List[i];
-                if (rf.FetchedCount <= 2)
+                if (rf.FetchedCount <= QuameTix.Newsreader.AppData.NewArticle)
                 {
                     zeroFeeds++;
                 }
