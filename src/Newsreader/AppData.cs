@@ -803,7 +803,7 @@ namespace QuameTix.Newsreader
 				{
 					if (v_response.StatusCode != System.Net.HttpStatusCode.OK)
 					{
-						clsLog.debug("Statuscode != 200 :" + v_response.StatusCode);;
+						clsLog.debug("Statuscode != 200 :" + v_response.StatusCode);
 					}
 				}
 			}

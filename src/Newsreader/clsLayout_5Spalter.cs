@@ -101,7 +101,7 @@ namespace QuameTix.Newsreader
 					if(count >= 5)
 					{
 						String tempstr = addRightCol(p_appData,5,categoryFeeds,usedCategories,feeds);
-						tpl.AddReplacement("rightcol",tempstr.ToString());
+						tpl.AddReplacement("rightcol",tempstr);
 					}
 				}
 				catch (System.Exception ex)

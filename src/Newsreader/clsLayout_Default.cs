@@ -204,7 +204,7 @@ namespace QuameTix.Newsreader
 					if(count >= 4)
 					{
 						String tempstr = addRightCol(p_appData,3,categoryFeeds,usedCategories,feeds);
-						tpl.AddReplacement("rightcol",tempstr.ToString());
+						tpl.AddReplacement("rightcol",tempstr);
 					}
 				}
 				catch (System.Exception ex)

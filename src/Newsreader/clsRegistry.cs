@@ -46,10 +46,9 @@ namespace QuameTix.Newsreader
 		/// <param name="p_path">The absolute path of the newsreader</param>
 		internal static void checkAndFixRegistry(frmSplashscreen p_splash, frm1000Kilder p_frm1000Kilder, ref AppData p_appData, string p_path)
 		{
-			string apppath = p_path;
 			// Reduces the executable path to its folder plus a trailing separator, e.g.
 			// C:\App\x.exe becomes C:\App\, so executable names can be appended directly.
-			apppath = Path.GetDirectoryName(apppath) + Path.DirectorySeparatorChar;
+			string apppath = Path.GetDirectoryName(p_path) + Path.DirectorySeparatorChar;
 			int res = checkRegistry(apppath);
 
 			// A result of 0 means the handler already runs coStart1000KilderExe from this folder,

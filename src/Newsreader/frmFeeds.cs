@@ -998,7 +998,6 @@ namespace QuameTix.Newsreader
 			// btnSaveChanges_Click.
 			if( prSelectedNode != null && prSelectedNode.Tag != null )
 			{
-				int userFeedIndex = int.Parse( prSelectedNode.Tag.ToString() );
 				string selectedCategory = comboCategory.GetItemText( comboCategory.SelectedItem ); 
 				
 				// If there have been a change or save changes button will be enabled
