@@ -609,13 +609,13 @@ namespace QuameTix.Newsreader
 						{
 							bool v_categoryNameAlreadyExists = false;
 
-							Category v_categoryName = v_internalCategories[i];
+							Category v_category = v_internalCategories[i];
 
 							for (int j=0; j<p_appData.Categories.Count; j++)
 							{
-								Category v_innerCategoryName = p_appData.Categories[j];
+								Category v_existingCategory = p_appData.Categories[j];
 
-								if (v_categoryName.Equals(v_innerCategoryName))
+								if (v_category.Equals(v_existingCategory))
 								{
 									v_categoryNameAlreadyExists = true;
 									break;
@@ -624,10 +624,10 @@ namespace QuameTix.Newsreader
 
 							if (!v_categoryNameAlreadyExists)
 							{
-								p_appData.Categories.Add(v_categoryName);
+								p_appData.Categories.Add(v_category);
 							}
 
-							v_categoryName = null;
+							v_category = null;
 						}
 					}
 
@@ -1019,9 +1019,9 @@ namespace QuameTix.Newsreader
 		/// </summary>
 		public void Add(String p_name)
 		{
-			Category	v_t1	= new Category();
-			v_t1.Name			= p_name;
-			this.List.Add(v_t1);
+			Category	v_category	= new Category();
+			v_category.Name			= p_name;
+			this.List.Add(v_category);
 		}
 		public void Add(Category	p_category)
 		{
@@ -1029,8 +1029,8 @@ namespace QuameTix.Newsreader
 
 			for (int j=0; j < this.List.Count; j++)
 			{
-				Category	t2	= (Category) this.List[j];
-				if (String.Compare(p_category.Name, t2.Name, true)==0)
+				Category	v_category	= (Category) this.List[j];
+				if (String.Compare(p_category.Name, v_category.Name, true)==0)
 				{
 					hasAlreadyCategory = true;
 					break;
@@ -1094,10 +1094,10 @@ namespace QuameTix.Newsreader
 
 				if (v_nextindex <= this.List.Count)
 				{
-					Category			v_categoryName		= this.getItem(p_category);
+					Category			v_category		= this.getItem(p_category);
 
 					this.List.RemoveAt(p_category);
-					this.List.Insert(v_nextindex, v_categoryName);
+					this.List.Insert(v_nextindex, v_category);
 				}
 			}
 			catch(Exception v_exception)
@@ -1140,10 +1140,10 @@ namespace QuameTix.Newsreader
 				if (v_currentIndex >= 1)
 				{
 					int			v_previndex				= int.Parse(v_ar[v_currentIndex-1].ToString() );
-					Category	v_categoryName			= this.getItem(v_previndex);
+					Category	v_category			= this.getItem(v_previndex);
 					
 					this.List.RemoveAt(v_previndex);
-					this.List.Insert(p_category, v_categoryName);
+					this.List.Insert(p_category, v_category);
 				}
 			}
 			catch(Exception v_exception)
@@ -1159,10 +1159,10 @@ namespace QuameTix.Newsreader
 		{
 			try
 			{
-				Category			v_categoryName		= this.getItem(p_category);
+				Category			v_category		= this.getItem(p_category);
 
 				this.List.RemoveAt(p_category);
-				this.List.Insert(0, v_categoryName);
+				this.List.Insert(0, v_category);
 			}
 			catch(Exception v_exception)
 			{
@@ -1280,9 +1280,9 @@ namespace QuameTix.Newsreader
 
 		public void Add(String p_data)
 		{
-			Commercial	v_t1	= new Commercial();
-			v_t1.Data			= p_data;
-			this.List.Add(v_t1);
+			Commercial	v_commercial	= new Commercial();
+			v_commercial.Data			= p_data;
+			this.List.Add(v_commercial);
 		}
 		public void Add(Commercial	p_commercial)
 		{

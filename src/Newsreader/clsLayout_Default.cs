@@ -62,47 +62,47 @@ namespace QuameTix.Newsreader
 				int count = p_appData.getFeedCount(feeds,usedCategories);
 
 				//Top story
-				StringBuilder temp = new StringBuilder();
-				StringBuilder temp2 = new StringBuilder();
-				StringBuilder temp3 = new StringBuilder();
+				StringBuilder leftCol = new StringBuilder();
+				StringBuilder middleCol = new StringBuilder();
+				StringBuilder topStory = new StringBuilder();
 				try
 				{
-					temp3.Append("<DIV ");
-					temp3.Append(mouseOverTag(p_appData,0,usedCategories));
-					temp3.Append(">\n");
+					topStory.Append("<DIV ");
+					topStory.Append(mouseOverTag(p_appData,0,usedCategories));
+					topStory.Append(">\n");
 					if(p_appData.SortByFeedOrCategory == AppData.SortByCategory)
 					{
-						addFeedTitleCompact(temp3,HttpUtility.HtmlEncode(feed.Category));
+						addFeedTitleCompact(topStory,HttpUtility.HtmlEncode(feed.Category));
 					}
 					else
 					{
-						addFeedTitleLong(temp3,feed);
+						addFeedTitleLong(topStory,feed);
 					}
-					addTopStory(p_appData,temp3,feed,true);
-					temp3.Append("</DIV>\n");
-					tpl.AddReplacement("topstory",temp3.ToString());
+					addTopStory(p_appData,topStory,feed,true);
+					topStory.Append("</DIV>\n");
+					tpl.AddReplacement("topstory",topStory.ToString());
 
 					//Left multiple
-					temp2.Append("<DIV ");
-					temp2.Append(mouseOverTag(p_appData,0,usedCategories));
-					temp2.Append(">");
-					temp.Append("<DIV ");
-					temp.Append(mouseOverTag(p_appData,0,usedCategories));
-					temp.Append(">");
+					middleCol.Append("<DIV ");
+					middleCol.Append(mouseOverTag(p_appData,0,usedCategories));
+					middleCol.Append(">");
+					leftCol.Append("<DIV ");
+					leftCol.Append(mouseOverTag(p_appData,0,usedCategories));
+					leftCol.Append(">");
 					//Drop first story because its counted as topstory
 					for(int i=1;i<feed.Items.Count && i<p_appData.MaxNewsItemsInEachCategory;i++)
 					{
 						if(i%2 == 0)
 						{
-							addSubStory(p_appData,temp2,feed,i,true);
+							addSubStory(p_appData,middleCol,feed,i,true);
 						}
 						else
 						{
-							addSubStory(p_appData,temp,feed,i,true);
+							addSubStory(p_appData,leftCol,feed,i,true);
 						}
 					}
-					temp2.Append("</DIV>\n");
-					temp.Append("</DIV>\n");
+					middleCol.Append("</DIV>\n");
+					leftCol.Append("</DIV>\n");
 				}
 				catch (System.Exception ex)
 				{
@@ -115,35 +115,35 @@ namespace QuameTix.Newsreader
 					if(count > 1)
 					{
 						feed = getFeed(1,p_appData,categoryFeeds,usedCategories,feeds);
-						temp.Append("<DIV ");
-						temp.Append(mouseOverTag(p_appData,1,usedCategories));
-						temp.Append(">");
+						leftCol.Append("<DIV ");
+						leftCol.Append(mouseOverTag(p_appData,1,usedCategories));
+						leftCol.Append(">");
 						if(p_appData.SortByFeedOrCategory == AppData.SortByCategory)
 						{
-							addFeedTitleCompact(temp,HttpUtility.HtmlEncode(feed.Category));
+							addFeedTitleCompact(leftCol,HttpUtility.HtmlEncode(feed.Category));
 						}
 						else
 						{
-							addFeedTitleLong(temp,feed);
+							addFeedTitleLong(leftCol,feed);
 						}
 						if(feed.Items.Count > 0)
 						{
-							addSubStory(p_appData,temp,feed,0,true);
+							addSubStory(p_appData,leftCol,feed,0,true);
 						}
-						temp.Append("</DIV>\n<HR>\n");
-						tpl.AddReplacement("mainstories1",temp.ToString());
+						leftCol.Append("</DIV>\n<HR>\n");
+						tpl.AddReplacement("mainstories1",leftCol.ToString());
 
 						//Left col 2nd part
-						temp.Remove(0,temp.Length);
-						temp.Append("<DIV ");
-						temp.Append(mouseOverTag(p_appData,1,usedCategories));
-						temp.Append(">");
+						leftCol.Remove(0,leftCol.Length);
+						leftCol.Append("<DIV ");
+						leftCol.Append(mouseOverTag(p_appData,1,usedCategories));
+						leftCol.Append(">");
 						for(int i=1;i<feed.Items.Count && i < p_appData.MaxNewsItemsInEachCategory;i++)
 						{
-							addSubSubStory(p_appData,temp,feed,i,true);
+							addSubSubStory(p_appData,leftCol,feed,i,true);
 						}
-						temp.Append("</DIV>\n");
-						tpl.AddReplacement("mainstories2",temp.ToString());
+						leftCol.Append("</DIV>\n");
+						tpl.AddReplacement("mainstories2",leftCol.ToString());
 					}
 				}
 				catch (System.Exception ex)
@@ -151,43 +151,43 @@ namespace QuameTix.Newsreader
 					clsLog.debug(ex.Message + " - " + ex.StackTrace);
 				}
 
-				//Write right col 1st part
+				//Write middle col 1st part
 				try
 				{
 					if(count >= 3)
 					{
 						feed = getFeed(2,p_appData,categoryFeeds,usedCategories,feeds);
-						temp2.Append("<DIV ");
-						temp2.Append(mouseOverTag(p_appData,2,usedCategories));
-						temp2.Append(">");
+						middleCol.Append("<DIV ");
+						middleCol.Append(mouseOverTag(p_appData,2,usedCategories));
+						middleCol.Append(">");
 						if(p_appData.SortByFeedOrCategory == AppData.SortByCategory)
 						{
-							addFeedTitleCompact(temp2,HttpUtility.HtmlEncode(feed.Category));
+							addFeedTitleCompact(middleCol,HttpUtility.HtmlEncode(feed.Category));
 						}
 						else
 						{
-							addFeedTitleLong(temp2,feed);
+							addFeedTitleLong(middleCol,feed);
 						}
 						//Freakishly the feed had zero items
 						//causing a AOR in the next habit
 						if(feed.Items.Count > 0)
 						{
-							addSubStory(p_appData,temp2,feed,0,true);
+							addSubStory(p_appData,middleCol,feed,0,true);
 						}
-						temp2.Append("</DIV>\n<HR>\n");
-						tpl.AddReplacement("mainstories3",temp2.ToString());
+						middleCol.Append("</DIV>\n<HR>\n");
+						tpl.AddReplacement("mainstories3",middleCol.ToString());
 
-						//Right col 2nd part
-						temp2.Remove(0,temp2.Length);
-						temp2.Append("<DIV ");
-						temp2.Append(mouseOverTag(p_appData,2,usedCategories));
-						temp2.Append(">");
+						//Middle col 2nd part
+						middleCol.Remove(0,middleCol.Length);
+						middleCol.Append("<DIV ");
+						middleCol.Append(mouseOverTag(p_appData,2,usedCategories));
+						middleCol.Append(">");
 						for(int i=1;i<feed.Items.Count && i < p_appData.MaxNewsItemsInEachCategory;i++)
 						{
-							addSubSubStory(p_appData,temp2,feed,i,true);
+							addSubSubStory(p_appData,middleCol,feed,i,true);
 						}
-						temp2.Append("</DIV>\n");
-						tpl.AddReplacement("mainstories4",temp2.ToString());
+						middleCol.Append("</DIV>\n");
+						tpl.AddReplacement("mainstories4",middleCol.ToString());
 					}
 				}
 				catch (System.Exception ex)

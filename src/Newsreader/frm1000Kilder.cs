@@ -675,8 +675,8 @@ namespace QuameTix.Newsreader
 		{
 			prAppData.ActiveTemplate = p_layout;
 			string layoutFile = "file://" + clsLayout.RenderLayout(p_layout, getUserLocalAppDir(), Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location), prAppData) + "#newfeed";
-			object strEmpty = new object();
-			wbMainlayout.Navigate(layoutFile, ref strEmpty, ref strEmpty, ref strEmpty, ref strEmpty);
+			object objEmpty = new object();
+			wbMainlayout.Navigate(layoutFile, ref objEmpty, ref objEmpty, ref objEmpty, ref objEmpty);
 			wbMainlayout.Refresh();
 		}
 
@@ -959,17 +959,17 @@ namespace QuameTix.Newsreader
 						case "moveup":
 							try
 							{
-								int intSender = Int32.Parse(strFeedId);
+								int intFeedId = Int32.Parse(strFeedId);
 								// Sorting by category moves a category; sorting by feed moves a
 								// single feed. A bad id throws inside the try and is only logged.
 								// movetop and movedown below follow the same pattern.
 								if (prAppData.SortByFeedOrCategory == AppData.SortByCategory)
 								{
-									prAppData.Categories.MoveCategoryUp(intSender, prAppData);
+									prAppData.Categories.MoveCategoryUp(intFeedId, prAppData);
 								}
 								else
 								{
-									prAppData.PersonalFeeds.MoveFeedUp(intSender, prAppData);
+									prAppData.PersonalFeeds.MoveFeedUp(intFeedId, prAppData);
 								}
 								RenderLayout();
 							}
@@ -981,14 +981,14 @@ namespace QuameTix.Newsreader
 						case "movetop":
 							try
 							{
-								int intSender = Int32.Parse(strFeedId);
+								int intFeedId = Int32.Parse(strFeedId);
 								if (prAppData.SortByFeedOrCategory == AppData.SortByCategory)
 								{
-									prAppData.Categories.MoveCategoryToTop(intSender, prAppData);
+									prAppData.Categories.MoveCategoryToTop(intFeedId, prAppData);
 								}
 								else
 								{
-									prAppData.PersonalFeeds.MoveFeedToTop(intSender, prAppData);
+									prAppData.PersonalFeeds.MoveFeedToTop(intFeedId, prAppData);
 								}
 								RenderLayout();
 							}
@@ -1000,14 +1000,14 @@ namespace QuameTix.Newsreader
 						case "movedown":
 							try
 							{
-								int intSender = Int32.Parse(strFeedId);
+								int intFeedId = Int32.Parse(strFeedId);
 								if (prAppData.SortByFeedOrCategory == AppData.SortByCategory)
 								{
-									prAppData.Categories.MoveCategoryDown(intSender, prAppData);
+									prAppData.Categories.MoveCategoryDown(intFeedId, prAppData);
 								}
 								else
 								{
-									prAppData.PersonalFeeds.MoveFeedDown(intSender, prAppData);
+									prAppData.PersonalFeeds.MoveFeedDown(intFeedId, prAppData);
 								}
 								RenderLayout();
 							}

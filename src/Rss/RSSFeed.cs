@@ -70,7 +70,7 @@ namespace QuameTix.Rss
         private int prFetchedCount;
 
         /// <summary>
-        /// Set only by setFeedMinutesBtweenFetches from the update period and frequency tags. While
+        /// Set only by setFeedMinutesBetweenFetches from the update period and frequency tags. While
         /// it stays -1, Fetch falls back to TTL and then to the 60 minute default.
         /// </summary>
         private double prFeedMinutesBetweenFetches = -1; //-1=unknown
@@ -97,7 +97,7 @@ namespace QuameTix.Rss
         private String prLastModified = "";
         private String prCategory = "";
         /// <summary>
-        /// Count from the updateFrequency element. setFeedMinutesBtweenFetches divides the length
+        /// Count from the updateFrequency element. setFeedMinutesBetweenFetches divides the length
         /// of the update period by it.
         /// </summary>
         private int prUpdateFrequency = -1;
@@ -377,7 +377,7 @@ namespace QuameTix.Rss
         
         /// <summary>
         /// Has no initializer and is not set in the constructor, so it stays null until an
-        /// updatePeriod element is read. setFeedMinutesBtweenFetches checks for null before using
+        /// updatePeriod element is read. setFeedMinutesBetweenFetches checks for null before using
         /// it.
         /// </summary>
         private String prUpdatePeriode;
@@ -440,43 +440,43 @@ namespace QuameTix.Rss
         {
             // The copy gets new item objects from each item's getCopy, unlike setValues, which
             // shares the item references.
-            RssFeed p_feed = new RssFeed();
+            RssFeed v_feed = new RssFeed();
 
-            p_feed.Enabled = this.prEnabled;
-            p_feed.FetchedCount = this.prFetchedCount;
-            p_feed.Category = this.prCategory;
-            p_feed.Description = this.prDescription;
-            p_feed.ETag = this.prETag;
-            p_feed.FeedMinutesBetweenFetches = this.prFeedMinutesBetweenFetches;
-            p_feed.ImageURL = this.prImageURL;
-            p_feed.ImageWidth = this.prImageWidth;
-            p_feed.ImageHeight = this.prImageHeight;
-            p_feed.ImageTitle = this.prImageTitle;
-            p_feed.ImageLink = this.prImageLink;
-            p_feed.ImageDescription = this.prImageDescription;
-            p_feed.LastFetch = this.prLastFetch;
-            p_feed.LastModified = this.prLastModified;
-            p_feed.Link = this.prLink;
-            p_feed.Title = this.prTitle;
-            p_feed.UpdateFrequency = this.prUpdateFrequency;
-            p_feed.UpdatePeriode = this.prUpdatePeriode;
-            p_feed.TTL = this.prTTL;
-            p_feed.URL = this.prURL;
+            v_feed.Enabled = this.prEnabled;
+            v_feed.FetchedCount = this.prFetchedCount;
+            v_feed.Category = this.prCategory;
+            v_feed.Description = this.prDescription;
+            v_feed.ETag = this.prETag;
+            v_feed.FeedMinutesBetweenFetches = this.prFeedMinutesBetweenFetches;
+            v_feed.ImageURL = this.prImageURL;
+            v_feed.ImageWidth = this.prImageWidth;
+            v_feed.ImageHeight = this.prImageHeight;
+            v_feed.ImageTitle = this.prImageTitle;
+            v_feed.ImageLink = this.prImageLink;
+            v_feed.ImageDescription = this.prImageDescription;
+            v_feed.LastFetch = this.prLastFetch;
+            v_feed.LastModified = this.prLastModified;
+            v_feed.Link = this.prLink;
+            v_feed.Title = this.prTitle;
+            v_feed.UpdateFrequency = this.prUpdateFrequency;
+            v_feed.UpdatePeriode = this.prUpdatePeriode;
+            v_feed.TTL = this.prTTL;
+            v_feed.URL = this.prURL;
             // The error message is copied here as well, even though serialization leaves it out.
-            p_feed.LastErrorMessage = this.prLastErrorMessage;
+            v_feed.LastErrorMessage = this.prLastErrorMessage;
             
-            p_feed.Items = new RssItems();
+            v_feed.Items = new RssItems();
             for(int intPos=0;intPos<this.Items.Count;intPos++)
             {
-                p_feed.Items.Add(this.Items[intPos].getCopy());
+                v_feed.Items.Add(this.Items[intPos].getCopy());
             }//for
 
             // Rebuilds the copy's own hash table from its copied items. This also drops items
             // whose lowercased link repeats, and sets each kept item's FetchedCount to the copy's
             // FetchedCount copied above.
-            p_feed.fillFeedItemsMD5(p_feed);
+            v_feed.fillFeedItemsMD5(v_feed);
 
-            return p_feed;
+            return v_feed;
         }//getCopy
 
 		/// <summary>Sets object values based on existing object</summary>
@@ -1440,7 +1440,7 @@ namespace QuameTix.Rss
                         // Period and frequency may arrive in either order, so the interval is
                         // recomputed after each one and takes effect only once both are valid.
                         this.UpdatePeriode = p_xmlNode.ChildNodes[v_i].InnerText;
-                        this.setFeedMinutesBtweenFetches(this.UpdatePeriode, this.UpdateFrequency);
+                        this.setFeedMinutesBetweenFetches(this.UpdatePeriode, this.UpdateFrequency);
                         break;
 
                     //updatefrequency
@@ -1450,7 +1450,7 @@ namespace QuameTix.Rss
                             try
                             {
                                 // Text that is not an integer resets the frequency to -1, which
-                                // setFeedMinutesBtweenFetches ignores, so the previous interval is
+                                // setFeedMinutesBetweenFetches ignores, so the previous interval is
                                 // kept.
                                 this.UpdateFrequency = int.Parse(p_xmlNode.ChildNodes[v_i].InnerText);
                             }
@@ -1459,7 +1459,7 @@ namespace QuameTix.Rss
                                 this.UpdateFrequency = -1;
                                 clsLog.debug("Exception while parsing 'syn:updatefrequency':" + e.Message + Environment.NewLine + e.StackTrace);
                             }
-                            this.setFeedMinutesBtweenFetches(this.UpdatePeriode, this.UpdateFrequency);
+                            this.setFeedMinutesBetweenFetches(this.UpdatePeriode, this.UpdateFrequency);
                         }//case
                         break;
 
@@ -1536,7 +1536,7 @@ namespace QuameTix.Rss
         }//readChannel
 
 		/// <summary>Update frequency - uses the setting for 'UpdateFrequency' and 'UpdatePeriode' if present, otherwise 'TTL' is being used</summary>
-        private void setFeedMinutesBtweenFetches(string p_UpdatePeriode, int p_UpdateFrequency)
+        private void setFeedMinutesBetweenFetches(string p_UpdatePeriode, int p_UpdateFrequency)
         {
             // The number of minutes in the period is divided by the frequency using integer
             // division, and only then becomes a double. Hourly with 2 gives 30, daily with 7 gives
@@ -1581,7 +1581,7 @@ namespace QuameTix.Rss
                         break;
                 }//switch
             }//if
-        }//setFeedMinutesBtweenFetches
+        }//setFeedMinutesBetweenFetches
 
 		/// <summary>Read image info</summary>
         private void readImage(XmlNode p_xmlNode)
@@ -1773,9 +1773,9 @@ namespace QuameTix.Rss
                             // The first pattern accepts forms like 2005-01-21T15:12Z. The second
                             // accepts an offset followed by a literal :00, as in
                             // 2005-01-21T15:12+02:00, where zz takes +02.
-                            String[] v_DateTimeFormatInfo = new String[]{"yyyy-MM-ddTHH:mmZ","yyyy-MM-ddTHH':'mmzz':'00"};
+                            String[] v_formats = new String[]{"yyyy-MM-ddTHH:mmZ","yyyy-MM-ddTHH':'mmzz':'00"};
                             System.Globalization.CultureInfo v_ci = new System.Globalization.CultureInfo("en-US",false);
-                            v_date = DateTime.ParseExact(p_date, v_DateTimeFormatInfo, v_ci, System.Globalization.DateTimeStyles.AllowWhiteSpaces);
+                            v_date = DateTime.ParseExact(p_date, v_formats, v_ci, System.Globalization.DateTimeStyles.AllowWhiteSpaces);
                         }//try
                         catch
                         {
@@ -1791,7 +1791,7 @@ namespace QuameTix.Rss
                                 //Mon, 6 Jun 2005 10:00:06 GMT
                                 //d MMM yyyy HH:mm:ss zz00
                                 //d MMM yyyy HH:mm zz00
-                                String[] v_DateTimeFormatInfo = new String[]{"dd MMM yyyy HH':'mm':'ss zz00","ddd MMM dd HH':'mm':'ss zz00 yyyy","d MMM yyyy HH':'mm':'ss zz00","d MMM yyyy HH':'mm zz00"};
+                                String[] v_formats = new String[]{"dd MMM yyyy HH':'mm':'ss zz00","ddd MMM dd HH':'mm':'ss zz00 yyyy","d MMM yyyy HH':'mm':'ss zz00","d MMM yyyy HH':'mm zz00"};
                                 // Lowercasing lets the zone names match the table. Everything up
                                 // to the first comma is dropped, so mon, 6 jun 2005 10:00:06 gmt
                                 // becomes 6 jun 2005 10:00:06 gmt with a leading space. Without a
@@ -1865,7 +1865,7 @@ namespace QuameTix.Rss
                                 }//for
                                 
                                 System.Globalization.CultureInfo v_ci = new System.Globalization.CultureInfo("en-US",false);
-                                v_date = DateTime.ParseExact(v_dateText, v_DateTimeFormatInfo, v_ci, System.Globalization.DateTimeStyles.AllowWhiteSpaces);
+                                v_date = DateTime.ParseExact(v_dateText, v_formats, v_ci, System.Globalization.DateTimeStyles.AllowWhiteSpaces);
                             }//try
                             catch(Exception e)
                             {
@@ -2031,8 +2031,8 @@ namespace QuameTix.Rss
                                 v_pos = v_url.IndexOf(".");
                                 if (v_pos >= 0)
                                 {
-                                    String v_tmptitle = v_url.Substring(0, v_pos);
-                                    v_pos = v_tmptitle.LastIndexOf("/");
+                                    String v_beforeDot = v_url.Substring(0, v_pos);
+                                    v_pos = v_beforeDot.LastIndexOf("/");
                                     v_url = v_url.Substring(v_pos + 1);
                                 }//if
                             }//else

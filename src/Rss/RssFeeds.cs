@@ -234,17 +234,17 @@ namespace QuameTix.Rss
         internal void CheckAndFixFetchedCount()
         {
             // check if feedCount is like the others if it is new
-            int zeroFeeds = 0;
+            int newFeeds = 0;
             for (int i = 0; i < List.Count; i++)
             {
                 RssFeed rf = (RssFeed)List[i];
                 if (rf.FetchedCount <= QuameTix.Newsreader.AppData.NewArticle)
                 {
-                    zeroFeeds++;
+                    newFeeds++;
                 }
             }
 
-            if (zeroFeeds > 3)
+            if (newFeeds > 3)
             {
                 for (int i = 0; i < List.Count; i++)
                 {
