@@ -22,7 +22,3 @@ namespace QuameTix.Newsreader
 		}
 	}
 }
-
-namespace QuameTix.Logging
-{
-}

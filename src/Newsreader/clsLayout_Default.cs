@@ -3,7 +3,6 @@ using System.Collections;
 using System.IO;
 using System.Text;
 using System.Web;
-using QuameTix.Logging;
 using QuameTix.Rss;
 
 namespace QuameTix.Newsreader

@@ -4,7 +4,6 @@ using System.Text;
 using System.Collections;
 using QuameTix.Rss;
 using System.Web;
-using QuameTix.Logging;
 
 namespace QuameTix.Newsreader
 {
